@@ -2,7 +2,6 @@ using System;
 using Sage.Environment.Verification.ObjectModel;
 
 using System.Globalization;
-using Sage.LS1.Core.SvInterfaces;
 using Sage.LinkedSourceCodeFiles;
 
 namespace Sage.Environment.Verification.Internal

@@ -5,7 +5,6 @@ using Sage.Environment.Verification.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Globalization;
-using Sage.LS1.Core.PInvoke;
 
 namespace Sage.Environment.Verification.Internal
 {
@@ -121,7 +120,7 @@ namespace Sage.Environment.Verification.Internal
 
           return SystemCheckResult.CreateFailResult(
                     this,
-                    Strings.PervasiveLicenseCheckPassed,
+                    Strings.PervasiveLicenseCheckFailed,
                     new SystemCheckFailureInfo(problemFixerInfo));
         }
         finally

@@ -103,7 +103,7 @@ namespace Sage.Environment.Verification.Internal
                 foreach (string subKeyName in subKeyNames)
                 {
                     // Skip the controlbar and windowplacement entries
-                    if (subKeyName.StartsWith(Constants.ControlBarKeyName) || subKeyName.StartsWith("WindowPlacement"))
+                    if (subKeyName.StartsWith(Constants.ControlBarKeyName, StringComparison.OrdinalIgnoreCase) || subKeyName.StartsWith("WindowPlacement", StringComparison.OrdinalIgnoreCase))
                         continue;
 
                     using (RegistryKey childKey = key.OpenSubKey(subKeyName, false))
