@@ -66,77 +66,71 @@ namespace Sage.Environment.Verification.Internal
     }
 
     /// <summary>
-    /// A Pervasive PSQL engine setting that is on or off.
+    /// A Pervasive PSQL engine setting whose value is of type <typeparamref name="T"/>.
     /// </summary>
-    internal sealed class PervasiveEngineBooleanSetting : PervasiveEngineSetting
+    internal abstract class PervasiveEngineSetting<T> : PervasiveEngineSetting
     {
-        private bool _value;
+        private T _value;
 
-        public PervasiveEngineBooleanSetting(uint id, string name, bool value)
-            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_BOOLEAN, "Boolean")
+        protected PervasiveEngineSetting(uint id, string name, PervasiveEngine.PVSETTINGENUM settingKind,
+            string settingKindAsEndUserString, T value)
+            : base(id, name, settingKind, settingKindAsEndUserString)
         {
             _value = value;
         }
 
-        public bool Value
+        public T Value
         {
             get { return _value; }
             set { _value = value; }
         }
+    }
+
+    /// <summary>
+    /// A Pervasive PSQL engine setting that is on or off.
+    /// </summary>
+    internal sealed class PervasiveEngineBooleanSetting : PervasiveEngineSetting<bool>
+    {
+        public PervasiveEngineBooleanSetting(uint id, string name, bool value)
+            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_BOOLEAN, "Boolean", value)
+        {
+        }
 
         public override string ValueAsEndUserString()
         {
-            return _value ? "On" : "Off";
+            return Value ? "On" : "Off";
         }
     }
 
     /// <summary>
     /// A Pervasive PSQL engine setting that holds a number.
     /// </summary>
-    internal sealed class PervasiveEngineInt32Setting : PervasiveEngineSetting
+    internal sealed class PervasiveEngineInt32Setting : PervasiveEngineSetting<int>
     {
-        private int _value;
-
         public PervasiveEngineInt32Setting(uint id, string name, int value)
-            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_LONG, "Long")
+            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_LONG, "Long", value)
         {
-            _value = value;
-        }
-
-        public int Value
-        {
-            get { return _value; }
-            set { _value = value; }
         }
 
         public override string ValueAsEndUserString()
         {
-            return _value.ToString(CultureInfo.CurrentCulture);
+            return Value.ToString(CultureInfo.CurrentCulture);
         }
     }
 
     /// <summary>
     /// A Pervasive PSQL engine setting that holds a text.
     /// </summary>
-    internal sealed class PervasiveEngineStringSetting : PervasiveEngineSetting
+    internal sealed class PervasiveEngineStringSetting : PervasiveEngineSetting<string>
     {
-        private string _value;
-
         public PervasiveEngineStringSetting(uint id, string name, string value)
-            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_STRING, "String")
+            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_STRING, "String", value)
         {
-            _value = value;
-        }
-
-        public string Value
-        {
-            get { return _value; }
-            set { _value = value; }
         }
 
         public override string ValueAsEndUserString()
         {
-            return _value;
+            return Value;
         }
     }
 
@@ -144,22 +138,14 @@ namespace Sage.Environment.Verification.Internal
     /// A Pervasive PSQL engine setting whose value is one of its items; Value is the
     /// selected item's index.
     /// </summary>
-    internal sealed class PervasiveEngineSingleSelectionSetting : PervasiveEngineSetting
+    internal sealed class PervasiveEngineSingleSelectionSetting : PervasiveEngineSetting<uint>
     {
-        private uint _value;
         private Dictionary<uint, string> _allItems;
 
         public PervasiveEngineSingleSelectionSetting(uint id, string name, uint value, Dictionary<uint, string> allItems)
-            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_SINGLE_SEL, "Single Selection")
+            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_SINGLE_SEL, "Single Selection", value)
         {
-            _value = value;
             _allItems = allItems;
-        }
-
-        public uint Value
-        {
-            get { return _value; }
-            set { _value = value; }
         }
 
         /// <summary>
@@ -182,7 +168,7 @@ namespace Sage.Environment.Verification.Internal
 
         public override string ValueAsEndUserString()
         {
-            return _allItems[_value];
+            return _allItems[Value];
         }
     }
 
@@ -190,27 +176,19 @@ namespace Sage.Environment.Verification.Internal
     /// A Pervasive PSQL engine setting whose value is any number of its items; Value holds
     /// the selected items' indices.
     /// </summary>
-    internal sealed class PervasiveEngineMultiSelectionSetting : PervasiveEngineSetting
+    internal sealed class PervasiveEngineMultiSelectionSetting : PervasiveEngineSetting<List<uint>>
     {
-        private List<uint> _value;
         private Dictionary<uint, string> _allItems;
 
         public PervasiveEngineMultiSelectionSetting(uint id, string name, List<uint> value, Dictionary<uint, string> allItems)
-            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_MULTI_SEL, "Multiple Selection")
+            : base(id, name, PervasiveEngine.PVSETTINGENUM.PVSETTING_MULTI_SEL, "Multiple Selection", value)
         {
-            _value = value;
             _allItems = allItems;
-        }
-
-        public List<uint> Value
-        {
-            get { return _value; }
-            set { _value = value; }
         }
 
         public override string ValueAsEndUserString()
         {
-            return String.Join(", ", _value.ConvertAll<string>(delegate(uint index) { return _allItems[index]; }).ToArray());
+            return String.Join(", ", Value.ConvertAll<string>(delegate(uint index) { return _allItems[index]; }).ToArray());
         }
     }
 }
