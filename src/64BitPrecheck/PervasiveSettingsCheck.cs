@@ -222,12 +222,12 @@ namespace Sage.Environment.Verification.Internal
                 catch
                 {
                     AddDetailsItem(string.Format(CultureInfo.CurrentCulture,
-                        "Error reporting Pervasive settings",
-                        new object[0]));
+                        "Error reporting Pervasive settings (last setting {0})",
+                        new object[] { lastSettingID }));
 
                     problemFixerInfo = new ProblemFixerInfo(typeof(PervasiveEngineSettingsFixer), ElevationRequirement.ElevationRequired, AutoFixBehavior.Activated);
                     problemFixerInfo.AddArgument(Constants.PervasiveEngineTypeArgumentName, engine.EngineType.ToString());
-                    problemFixerInfo.AddArgument(Constants.SettingIdArgumentName, lastSettingID.ToString(CultureInfo.InvariantCulture));
+                    problemFixerInfo.AddArgument(Constants.SettingIdArgumentName, engine.MaxMicroKernelMemoryUsageSettingID.ToString(CultureInfo.InvariantCulture));
                     problemFixerInfo.AddArgument(Constants.SettingValueArgumentName, Convert.ToString(60, CultureInfo.InvariantCulture));
                     problemFixerInfo.AddArgument(Constants.RestartEngineArgumentName, bool.TrueString);
 

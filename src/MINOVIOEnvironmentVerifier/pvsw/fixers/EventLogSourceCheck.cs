@@ -140,6 +140,7 @@ namespace Sage.Environment.Verification.Internal
 					{
 						retVal = true;
 					}
+					myKey.Close();
 				}
 			}
 			catch
@@ -187,9 +188,16 @@ namespace Sage.Environment.Verification.Internal
 		{
 			XmlSerializer xmlSerializer = new XmlSerializer( typeof( EventLogSources ) );
 			XmlTextReader reader = new XmlTextReader(xmlFileName);
-			reader.XmlResolver = null;
-			EventLogSources eventLogSources = (EventLogSources) xmlSerializer.Deserialize( reader );
-			reader.Close();
+			EventLogSources eventLogSources;
+			try
+			{
+				reader.XmlResolver = null;
+				eventLogSources = (EventLogSources) xmlSerializer.Deserialize( reader );
+			}
+			finally
+			{
+				reader.Close();
+			}
 
             return eventLogSources;
 		}
@@ -199,6 +207,7 @@ namespace Sage.Environment.Verification.Internal
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(EventLogSources));
             StreamReader reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(Strings.EventLogSourcesXml));
             EventLogSources eventLogSources = (EventLogSources)xmlSerializer.Deserialize(reader);
+            reader.Close();
             return eventLogSources;
         }
 	}

@@ -38,7 +38,10 @@ namespace Sage.Data.CRE
                 {
                     if (restart)
                     {
-                        StopService(sc);
+                        if (sc.Status != ServiceControllerStatus.Stopped)
+                        {
+                            StopService(sc);
+                        }
                         StartService(sc);
                     }
                     else
@@ -51,6 +54,8 @@ namespace Sage.Data.CRE
 
                     pervasiveServiceRunning = true;
                 }
+
+                sc.Dispose();
             }
 
             // if there is no Pervasive service, start the w3dbsmgr process directly
@@ -62,6 +67,7 @@ namespace Sage.Data.CRE
                     if (restart)
                     {
                         pervasiveProcess.Kill();
+                        pervasiveProcess.WaitForExit();
                         StartPervasiveProcess(ref pervasiveProcess);
                     }
                 }

@@ -105,7 +105,7 @@ namespace Sage.Environment.Verification.Internal
         {
             get
             {
-                return _message;
+                return _message ?? base.Message;
             }
         }
 

@@ -402,6 +402,7 @@ namespace Sage.Environment.Verification.Internal
             }
             else
             {
+                _settingCategories = null;
                 throw new PervasiveDTIException(callResult,
                     Constants.PvStart,
                     Strings.UnableToStartDTISession,
