@@ -179,7 +179,6 @@ namespace Sage.Environment.Verification.Internal
 
         private ISystemCheckResult ReportEngineSettings(PervasiveEngine engine, out ProblemFixerInfo problemFixerInfo)
         {
-            ISystemCheckResult result = null;
             problemFixerInfo = null;
             // Keep track of the last setting ID processed to 
             // provide context if we go into error leaving the
@@ -223,7 +222,7 @@ namespace Sage.Environment.Verification.Internal
                 {
                     AddDetailsItem(string.Format(CultureInfo.CurrentCulture,
                         "Error reporting Pervasive settings (last setting {0})",
-                        new object[] { lastSettingID }));
+                        lastSettingID));
 
                     problemFixerInfo = new ProblemFixerInfo(typeof(PervasiveEngineSettingsFixer), ElevationRequirement.ElevationRequired, AutoFixBehavior.Activated);
                     problemFixerInfo.AddArgument(Constants.PervasiveEngineTypeArgumentName, engine.EngineType.ToString());
@@ -231,11 +230,9 @@ namespace Sage.Environment.Verification.Internal
                     problemFixerInfo.AddArgument(Constants.SettingValueArgumentName, Convert.ToString(60, CultureInfo.InvariantCulture));
                     problemFixerInfo.AddArgument(Constants.RestartEngineArgumentName, bool.TrueString);
 
-                    result = SystemCheckResult.CreateFailResult(this,
+                    return SystemCheckResult.CreateFailResult(this,
                         String.Format(CultureInfo.CurrentCulture, Strings.PervasiveSettingIsNotConfiguredCorrectlyFormat, "Report Engine Settings"),
                         new SystemCheckFailureInfo(problemFixerInfo));
-
-                    return result;
                 }
             }
             
