@@ -29,7 +29,7 @@ namespace Sage.Environment.Verification.Internal
 			{
 				// Report the item.
 				base.AddDetailsItem(string.Format(Strings.EventLogOverflowPolicyNotSet,
-					new object[] { "Sage" })
+					"Sage")
 					);
 
 				checksPass = false;
@@ -39,7 +39,7 @@ namespace Sage.Environment.Verification.Internal
 			{
 				// Report the item.
 				base.AddDetailsItem(string.Format(Strings.EventLogOverflowPolicyNotSet,
-					new object[] { "Application" })
+					"Application")
 					);
 
 				checksPass = false;
@@ -53,7 +53,7 @@ namespace Sage.Environment.Verification.Internal
                 {
                     //Event Log Source "{0}" is not part of "{1}" Event Log
                     base.AddDetailsItem(string.Format(Strings.EventLogSourceNotPartOfSageLog,
-                        new object[] { "Sage", "Sage.Diagnostics" }));
+                        "Sage", "Sage.Diagnostics"));
 					checksPass = false;
                 }
             }
@@ -61,7 +61,7 @@ namespace Sage.Environment.Verification.Internal
             {
                 //Event Log Source "{0}" does not exist
                 base.AddDetailsItem(string.Format(Strings.EventLogSourceDoesNotExist,
-                    new object[] { "Sage.Diagnostics" }));
+                    "Sage.Diagnostics"));
 				checksPass = false;
             }
 
@@ -73,7 +73,7 @@ namespace Sage.Environment.Verification.Internal
                 {
                     //Event Log Source "{0}" is not part of "{1}" Event Log
                     base.AddDetailsItem(string.Format(Strings.EventLogSourceNotPartOfSageLog,
-                        new object[] { "Sage", "Sage.Diagnostics.Exception" }));
+                        "Sage", "Sage.Diagnostics.Exception"));
 					checksPass = false;
                 }
             }
@@ -81,7 +81,7 @@ namespace Sage.Environment.Verification.Internal
             {
                 //Event Log Source "{0}" does not exist
                 base.AddDetailsItem(string.Format(Strings.EventLogSourceDoesNotExist,
-                    new object[] { "Sage.Diagnostics.Exception" }));
+                    "Sage.Diagnostics.Exception"));
 				checksPass = false;
             }
 
@@ -94,7 +94,7 @@ namespace Sage.Environment.Verification.Internal
 					if (logName != "Sage")
 					{
 						//Event Log Source "{0}" is not part of "{1}" Event Log
-						base.AddDetailsItem(string.Format(Strings.EventLogSourceNotPartOfSageLog, new object[] { "Sage", source.Name }));
+						base.AddDetailsItem(string.Format(Strings.EventLogSourceNotPartOfSageLog, "Sage", source.Name));
 						checksPass = false;
 					}
 				}
@@ -102,7 +102,7 @@ namespace Sage.Environment.Verification.Internal
 				{
 					//Event Log Source "{0}" does not exist
 					base.AddDetailsItem(string.Format(Strings.EventLogSourceDoesNotExist,
-						new object[] { source.Name }));
+						source.Name));
 					checksPass = false;
 				}
 			}
@@ -130,17 +130,17 @@ namespace Sage.Environment.Verification.Internal
 			{
 				string keyname = string.Format("SYSTEM\\CurrentControlSet\\Services\\EventLog\\{0}",logName);
 
-				RegistryKey myKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyname);
+				RegistryKey logKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyname);
 				
-				if (myKey != null)
+				if (logKey != null)
 				{
 					//opened correctly
 					//now see if there is an entry for Retention
-					if (myKey.GetValue("Retention") != null)
+					if (logKey.GetValue("Retention") != null)
 					{
 						retVal = true;
 					}
-					myKey.Close();
+					logKey.Close();
 				}
 			}
 			catch
