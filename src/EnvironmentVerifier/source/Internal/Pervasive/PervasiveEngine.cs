@@ -129,8 +129,7 @@ namespace Sage.Environment.Verification.Internal
                 {
                     if (engineType == PervasiveEngineType.Server64Bit)
                     {
-                        string installed = string.Empty;
-                        installed = engineKey.GetValue(Constants.PervasiveServer64BitEngineValue, string.Empty).ToString();
+                        string installed = engineKey.GetValue(Constants.PervasiveServer64BitEngineValue, string.Empty).ToString();
                         if (installed == "YES")
                         {
                             return true;

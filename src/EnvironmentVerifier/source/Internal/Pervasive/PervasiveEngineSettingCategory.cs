@@ -11,7 +11,7 @@ namespace Sage.Environment.Verification.Internal
     /// <example>
     /// Main advantage it has is a method which may be used from the Sage20VC code to obtain
     /// a Generic Dictionary of Lists of these objects, where the Key is the setting category
-    /// name and the objects in the list are all instances of PervariveSetting which relate
+    /// name and the objects in the list are all instances of PervasiveEngineSetting which relate
     /// to that category. This method reduces some of the effort from refactoring the details
     /// items the Sage20VC code has to display for the Pervasive settings check.
     /// </example>
